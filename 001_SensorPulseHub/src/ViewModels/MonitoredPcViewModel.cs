@@ -31,9 +31,11 @@ public sealed partial class MonitoredPcViewModel : ObservableObject
     private bool _isRefreshing;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasError))]
     private string _errorMessage = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(LastUpdatedText))]
     private DateTime? _lastUpdatedLocal;
 
     [ObservableProperty]

@@ -66,7 +66,8 @@ public class SettingsTests
             Assert.True(services.MainViewModel().HistoryEnabled);
     }
 
-    [Fact]
+    // On the UI thread, as the handlers of earlier tests' view models update bound windows.
+    [AvaloniaFact]
     public void HubLocFallsBackToGermanAndToTheKeyAndRaisesOnlyOnChange()
     {
         HubLoc.SetLanguage("EN");

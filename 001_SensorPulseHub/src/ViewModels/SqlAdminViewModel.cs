@@ -11,10 +11,8 @@ public sealed partial class SqlAdminViewModel : ObservableObject
     private readonly HubDatabaseService _database;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(TablesText))]
     private IReadOnlyList<string> _tables = [];
-
-    [ObservableProperty]
-    private string _tablesText = string.Empty;
 
     [ObservableProperty]
     private string _sqlText = "SELECT * FROM clients";
@@ -28,8 +26,10 @@ public sealed partial class SqlAdminViewModel : ObservableObject
     public SqlAdminViewModel(HubDatabaseService database)
     {
         _database = database;
-        LoadTables();
+        _tables = database.GetTableNames();
     }
+
+    public string TablesText => HubLoc.Format("SqlAdmin.Tables", Tables.Count);
 
     public string Title => HubLoc.Get("SqlAdmin.Title");
     public string ExecuteLabel => HubLoc.Get("SqlAdmin.Execute");
@@ -52,12 +52,6 @@ public sealed partial class SqlAdminViewModel : ObservableObject
         }
 
         // A CREATE or DROP changes the table list.
-        LoadTables();
-    }
-
-    private void LoadTables()
-    {
         Tables = _database.GetTableNames();
-        TablesText = HubLoc.Format("SqlAdmin.Tables", Tables.Count);
     }
 }

@@ -34,7 +34,19 @@ public class PcTests
         // Once the database holds clients, connections.json is not read again.
         File.WriteAllText(HubPaths.LegacyConnectionsJsonPath, """[{"id":"c","host":"127.0.0.1","port":3}]""");
         using (var services = TestHub.Services(dataDirectory))
-            Assert.Equal(["a", "b"], services.MainViewModel().Pcs.Select(p => p.Connection.Id));
+        {
+            var vm = services.MainViewModel();
+            Assert.Equal(["a", "b"], vm.Pcs.Select(p => p.Connection.Id));
+            while (vm.Pcs.Count > 0)
+            {
+                vm.SelectedPc = vm.Pcs[0];
+                vm.RemoveSelectedCommand.Execute(null);
+            }
+        }
+
+        // Nor after every PC was removed.
+        using (var services = TestHub.Services(dataDirectory))
+            Assert.Empty(services.MainViewModel().Pcs);
     }
 
     [AvaloniaFact]

@@ -5,15 +5,16 @@ namespace SensorPulse.Hub.Core.Services;
 
 public static class HubConnectionStore
 {
+    private const string LegacyMigratedSetting = "legacy_migrated";
     private static readonly JsonSerializerOptions JsonOptions = new() { PropertyNameCaseInsensitive = true };
 
     public static List<CompanionConnection> Load(HubDatabaseService database)
     {
         ArgumentNullException.ThrowIfNull(database);
         var connections = database.LoadClients();
-        // Legacy JSON is read only while the database holds no clients, so it is migrated once and
-        // then ignored.
-        if (connections.Count > 0)
+        // Legacy JSON is read only while the database holds no clients and was never migrated, so it
+        // is migrated once and then ignored.
+        if (connections.Count > 0 || database.GetSetting(LegacyMigratedSetting) is not null)
         {
             return connections;
         }
@@ -24,6 +25,7 @@ public static class HubConnectionStore
             database.SaveClient(connection);
         }
 
+        database.SetSetting(LegacyMigratedSetting, bool.TrueString);
         return legacy;
     }
 
